@@ -145,5 +145,15 @@ namespace OBVOLIA.Properties {
                 return ((string)(this["name_app"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.WebServiceUrl)]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://ws.erp-import.example:8043/wsunoee/WSUNOEE.asmx")]
+        public string WSUNOEESoap {
+            get {
+                return ((string)(this["WSUNOEESoap"]));
+            }
+        }
     }
 }

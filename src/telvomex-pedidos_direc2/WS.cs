@@ -33,7 +33,7 @@ namespace OBVOLIA
                             <NombreConexion>" + Properties.Settings.Default.NombreConexion + @"</NombreConexion>
                             <IdCia>" + Properties.Settings.Default.IdCia + @"</IdCia>
                             <Usuario>" + Properties.Settings.Default.Usuario + @"</Usuario>
-                            <Clave>" + Properties.Settings.Default.Clave + @"</Clave>
+                            <Clave>" + System.Security.SecurityElement.Escape(Properties.Settings.Default.Clave) + @"</Clave>
                        
   <Datos>" + pvstrDatos + @"</Datos>
  
