@@ -222,14 +222,10 @@ namespace OBVOLIA.Stubs
                         case 4: return (long)r.ReadInt32();
                         default: return r.ReadInt64();
                     }
-                case 0x6F: // DATETIMEN
+                case 0x6F: // DATETIMEN: dias desde 1900 y trescientosavos de segundo
                     r.ReadByte();
-                    switch (r.ReadByte())
-                    {
-                        case 0: return DBNull.Value;
-                        case 4: return new DateTime(1900, 1, 1).AddDays(r.ReadUInt16()).AddMinutes(r.ReadUInt16());
-                        default: return new DateTime(1900, 1, 1).AddDays(r.ReadInt32()).AddMilliseconds(Math.Round(r.ReadUInt32() * 10 / 3.0));
-                    }
+                    if (r.ReadByte() == 0) return DBNull.Value;
+                    return new DateTime(1900, 1, 1).AddDays(r.ReadInt32()).AddMilliseconds(Math.Round(r.ReadUInt32() * 10 / 3.0));
                 case 0xA7: // VARCHAR
                 case 0xE7: // NVARCHAR
                     Encoding cod = tipo == 0xA7 ? Encoding.Latin1 : Encoding.Unicode;
@@ -245,12 +241,11 @@ namespace OBVOLIA.Stubs
                     for (int n; (n = r.ReadInt32()) > 0;)
                         trozos.Write(r.ReadBytes(n), 0, n);
                     return cod.GetString(trozos.ToArray());
-                case 0x23: // TEXT
                 case 0x63: // NTEXT
                     r.ReadInt32();
                     r.ReadBytes(5);
                     int largo = r.ReadInt32();
-                    return largo < 0 ? DBNull.Value : (tipo == 0x23 ? Encoding.Latin1 : Encoding.Unicode).GetString(r.ReadBytes(largo));
+                    return largo < 0 ? DBNull.Value : Encoding.Unicode.GetString(r.ReadBytes(largo));
                 default:
                     throw new NotSupportedException("Tipo TDS 0x" + tipo.ToString("X2") + " no soportado por el stand-in");
             }
