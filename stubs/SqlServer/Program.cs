@@ -202,7 +202,7 @@ namespace OBVOLIA.Stubs
             }
             catch (Exception ex)
             {
-                Error(w, 50000, 16, ex is SqliteException se ? se.Message : ex.Message);
+                Error(w, 50000, 16, ex.Message);
                 Done(w, 0xFE, 0x02, 0);
             }
         }
@@ -285,7 +285,7 @@ namespace OBVOLIA.Stubs
                     Done(w, done, 0x01, 0);
                     return;
                 }
-                SqliteCommand cmd = new SqliteCommand(sql, db);
+                using SqliteCommand cmd = new SqliteCommand(sql, db);
                 foreach (KeyValuePair<string, object> p in pars ?? new Dictionary<string, object>())
                     cmd.Parameters.AddWithValue(p.Key, p.Value);
                 using (SqliteDataReader rd = cmd.ExecuteReader())
