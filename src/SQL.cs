@@ -378,6 +378,7 @@ namespace OBVOLIA
             catch (Exception ex)
             {
                 Error = ex.Message;
+                throw new Exception(Error);
             }
             return dataset;
         }

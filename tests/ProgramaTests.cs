@@ -5,20 +5,23 @@ using Xunit;
 
 namespace OBVOLIA.Tests
 {
-    // El programa construido, corrido como proceso contra los stand-ins, con filas propias.
+    // El programa construido, corrido como proceso contra los stand-ins, con filas propias;
+    // y WS.ProcesarRecibos, que el programa no llama, en este proceso.
     public class ProgramaTests
     {
         const string Bien = "<Datos><Linea>000000100000101001</Linea><Linea>000000299990101001</Linea></Datos>";
         const string Mal = "<Datos><Linea>000000100000101002</Linea><Linea>000000299990101001</Linea></Datos>";
 
-        static string Pedido(string xml, int reintentos = 0)
+        const string Roto = "<Datos><Linea>000000100000101001</Datos>";
+
+        static string Pedido(string xml, int reintentos = 0, string codigo = "PED-1")
         {
-            return "INSERT INTO dbo.AD_TBL_PEDIDO (PEDIDO_CODIGO, F430_referencia, XML, Reintentos) VALUES ('PED-1', 'REF 430', '" + xml + "', " + reintentos + ");\n";
+            return "INSERT INTO dbo.AD_TBL_PEDIDO (PEDIDO_CODIGO, F430_referencia, XML, Reintentos) VALUES ('" + codigo + "', 'REF 430', '" + xml + "', " + reintentos + ");\n";
         }
 
-        static string Recibo(string xml)
+        static string Recibo(string xml, string codigo = "PAG-1")
         {
-            return "INSERT INTO dbo.AD_TBL_RC (PAGO_CODIGO, F357_referencia, XML) VALUES ('PAG-1', 'REF 357', '" + xml + "');\n";
+            return "INSERT INTO dbo.AD_TBL_RC (PAGO_CODIGO, F357_referencia, XML) VALUES ('" + codigo + "', 'REF 357', '" + xml + "');\n";
         }
 
         [Fact]
@@ -90,12 +93,24 @@ namespace OBVOLIA.Tests
         [Fact]
         public void XmlMalFormado_RegistraElErrorDelParser()
         {
-            const string roto = "<Datos><Linea>000000100000101001</Datos>";
-            string esperado = Assert.Throws<XmlException>(() => new XmlDocument().LoadXml(roto)).Message;
-            using (Entorno e = new Entorno(Pedido(roto)))
+            string esperado = Assert.Throws<XmlException>(() => new XmlDocument().LoadXml(Roto)).Message;
+            using (Entorno e = new Entorno(Pedido(Roto, 2) + Pedido(Bien, 0, "PED-2")))
             {
                 Assert.Contains("RESUMEN RECIBO DE CAJA", Entorno.Programa());
                 Assert.Equal(new[] { "REF430-PED-1", "ERROR", esperado }, e.Fila("SELECT LOG_ID, LOG_STAT, LOG_ERROR FROM RSALES_SYNC_LOG"));
+                // El pedido roto queda final con sus reintentos; el siguiente se envía igual.
+                Assert.Equal(new[] { "2/2/ 2/1/0;;;;0;;[pedido entregado con éxito]" }, e.Fila("SELECT group_concat(PROCESADO || '/' || Reintentos || '/' || RESULTADO_SIESA, ' ') FROM AD_TBL_PEDIDO"));
+            }
+        }
+
+        [Fact]
+        public void ProcesarRecibos_EnviaCadaRecibo()
+        {
+            using (Entorno e = new Entorno(Recibo(Roto) + Recibo(Bien, "PAG-2")))
+            {
+                Assert.Equal("2", new WS().ProcesarRecibos("", "", 0, 0));
+                Assert.Equal(new[] { "2/0 2/1" }, e.Fila("SELECT group_concat(PROCESADO || '/' || REINTENTOS, ' ') FROM AD_TBL_RC"));
+                Assert.Equal(new[] { "REF357-PAG-1" }, e.Fila("SELECT LOG_ID FROM RSALES_SYNC_LOG WHERE LOG_STAT = 'ERROR'"));
             }
         }
 

@@ -53,6 +53,7 @@ namespace OBVOLIA.Tests
 
                 Exception ex = Assert.Throws<Exception>(() => sql.Confirmacion("NoExiste", "001", "PED-1", 2, "", "", "", ""));
                 Assert.StartsWith("{mapping_error_Insert} {NoExiste} TELVOMEXS ", ex.Message);
+                Assert.StartsWith("{NoExiste} TELVOMEXS - ", Assert.Throws<Exception>(() => sql.Document_Select("NoExiste")).Message);
             }
         }
     }

@@ -136,9 +136,9 @@ namespace OBVOLIA
                 MENSAJE = "PAGO";
             }
             Console.WriteLine("PREPARANDO " + MENSAJE+"\n");
-            try
+            foreach (DataRow dr in Pedidos.Tables[0].Rows)
             {
-                foreach (DataRow dr in Pedidos.Tables[0].Rows)
+                try
                 {
                     string strXML = dr["XML"].ToString();
                     string PedidoId = validartransaccion > 0 ? dr["PEDIDO_CODIGO"].ToString() : dr["PAGO_CODIGO"].ToString();
@@ -151,32 +151,30 @@ namespace OBVOLIA
                     rei = rei + 1;
                     GetExampleImportXML(datos, PedidoId, ped_cons, rei, validartransaccion);
                 }
-
-            }
-            catch (Exception e)
-            {
-                string pedco = "";
-                string cons = "";
-                int estado = 2;
-                foreach (DataRow dr in Pedidos.Tables[0].Rows)
+                catch (Exception e)
                 {
+                    string pedco = "";
+                    string cons = "";
+                    int estado = 2;
+                    // Sin respuesta del ERP: RESULTADO_SIESA queda vacío
+                    DataSet sinRespuesta = new DataSet { Tables = { new DataTable() } };
                     string strXML = dr["XML"].ToString();
                     pedco = validartransaccion > 0 ? dr["PEDIDO_CODIGO"].ToString() : dr["PAGO_CODIGO"].ToString();
                     cons = validartransaccion > 0 ? dr["F430_referencia"].ToString() : dr["F357_referencia"].ToString();
                     rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
                     rei = rei + 1;
 
-                }
-                string prefijo = (cons + "-" + pedco).Replace(" ", "");
-                conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
-                rei = conexion_sql.ExtraerReintentos(ped_co, validartransaccion);
-                if (rei > Properties.Settings.Default.Reintentos)
-                {
-                    conexion_sql.EntregarRespuestaIxdalor(Pedidos, pedco, cons, estado, rei, validartransaccion);
-                }
-                else
-                {
-                    conexion_sql.EntregarRespuestaIxdalor(Pedidos, pedco, cons, estado, rei, validartransaccion);
+                    string prefijo = (cons + "-" + pedco).Replace(" ", "");
+                    conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
+                    rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
+                    if (rei > Properties.Settings.Default.Reintentos)
+                    {
+                        conexion_sql.EntregarRespuestaIxdalor(sinRespuesta, pedco, cons, estado, rei, validartransaccion);
+                    }
+                    else
+                    {
+                        conexion_sql.EntregarRespuestaIxdalor(sinRespuesta, pedco, cons, estado, rei, validartransaccion);
+                    }
                 }
 
             }
@@ -191,13 +189,13 @@ namespace OBVOLIA
             DataSet Pedidos = conexion_sql.Document_Select(Properties.Settings.Default.Select_sp1);
             int psize = Pedidos.Tables["Table"].Rows.Count;
             Console.WriteLine("PREPARANDO PEDIDO:\n");
-            try
+            foreach (DataRow dr in Pedidos.Tables[0].Rows)
             {
-                foreach (DataRow dr in Pedidos.Tables[0].Rows)
+                try
                 {
                     string strXML = dr["XML"].ToString();
-                    string PedidoId = dr["PEDIDO_CODIGO"].ToString();
-                    string ped_cons = dr["F430_referencia"].ToString();
+                    string PedidoId = dr["PAGO_CODIGO"].ToString();
+                    string ped_cons = dr["F357_referencia"].ToString();
                     XmlDocument doc = new XmlDocument();
                     doc.LoadXml(strXML);
                     string datos = doc.DocumentElement.InnerXml;
@@ -205,32 +203,30 @@ namespace OBVOLIA
                     rei = rei + 1;
                     GetExampleImportXML(datos, PedidoId, ped_cons, rei, validartransaccion);
                 }
-
-            }
-            catch (Exception e)
-            {
-                string pedco = "";
-                string cons = "";
-                int estado = 2;
-                foreach (DataRow dr in Pedidos.Tables[0].Rows)
+                catch (Exception e)
                 {
+                    string pedco = "";
+                    string cons = "";
+                    int estado = 2;
+                    // Sin respuesta del ERP: RESULTADO_SIESA queda vacío
+                    DataSet sinRespuesta = new DataSet { Tables = { new DataTable() } };
                     string strXML = dr["XML"].ToString();
-                    pedco = dr["PEDIDO_CODIGO"].ToString();
-                    cons = dr["F430_referencia"].ToString();
+                    pedco = dr["PAGO_CODIGO"].ToString();
+                    cons = dr["F357_referencia"].ToString();
                     rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
                     rei = rei + 1;
 
-                }
-                string prefijo = (cons + "-" + pedco).Replace(" ", "");
-                conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
-                rei = conexion_sql.ExtraerReintentos(ped_co, validartransaccion);
-                if (rei > Properties.Settings.Default.Reintentos)
-                {
-                    conexion_sql.EntregarRespuestaIxdalor(Pedidos, pedco, cons, estado, rei, validartransaccion);
-                }
-                else
-                {
-                    conexion_sql.EntregarRespuestaIxdalor(Pedidos, pedco, cons, estado, rei, validartransaccion);
+                    string prefijo = (cons + "-" + pedco).Replace(" ", "");
+                    conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
+                    rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
+                    if (rei > Properties.Settings.Default.Reintentos)
+                    {
+                        conexion_sql.EntregarRespuestaIxdalor(sinRespuesta, pedco, cons, estado, rei, validartransaccion);
+                    }
+                    else
+                    {
+                        conexion_sql.EntregarRespuestaIxdalor(sinRespuesta, pedco, cons, estado, rei, validartransaccion);
+                    }
                 }
 
             }
