@@ -161,8 +161,6 @@ namespace OBVOLIA
                     string strXML = dr["XML"].ToString();
                     pedco = validartransaccion > 0 ? dr["PEDIDO_CODIGO"].ToString() : dr["PAGO_CODIGO"].ToString();
                     cons = validartransaccion > 0 ? dr["F430_referencia"].ToString() : dr["F357_referencia"].ToString();
-                    rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
-                    rei = rei + 1;
 
                     string prefijo = (cons + "-" + pedco).Replace(" ", "");
                     conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
@@ -213,8 +211,6 @@ namespace OBVOLIA
                     string strXML = dr["XML"].ToString();
                     pedco = dr["PAGO_CODIGO"].ToString();
                     cons = dr["F357_referencia"].ToString();
-                    rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
-                    rei = rei + 1;
 
                     string prefijo = (cons + "-" + pedco).Replace(" ", "");
                     conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
