@@ -473,7 +473,7 @@ namespace OBVOLIA
 
                         Console.WriteLine((validartransaccion>0)? "PEDIDO:" + "-" + cons + "-" + "actualizado correctamente en la tabla AD_TBL_PEDIDO." :"PAGO:" + "-" + cons + "-" + "actualizado correctamente en la tabla AD_TBL_RC.");
 
-                         string newID = ((cons + "-" + ped_cod).Replace(" ", ""));
+                         string newID = (cons + "-" + ped_cod).Replace(" ", "");
                          ActualizarFechaLog(newID);
                     }
                     catch (Exception ex)

@@ -89,7 +89,7 @@ namespace OBVOLIA
             {
                 string cortarmensaje = e.Message.Length <= 20 ? e.Message : e.Message.Substring(0, 20);
                 conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", cortarmensaje);
-                Console.WriteLine(e.Message.ToString());
+                Console.WriteLine(e.Message);
 
             }
             return strXML;
@@ -153,17 +153,14 @@ namespace OBVOLIA
                 }
                 catch (Exception e)
                 {
-                    string pedco = "";
-                    string cons = "";
                     int estado = 2;
                     // Sin respuesta del ERP: RESULTADO_SIESA queda vacío
                     DataSet sinRespuesta = new DataSet { Tables = { new DataTable() } };
-                    string strXML = dr["XML"].ToString();
-                    pedco = validartransaccion > 0 ? dr["PEDIDO_CODIGO"].ToString() : dr["PAGO_CODIGO"].ToString();
-                    cons = validartransaccion > 0 ? dr["F430_referencia"].ToString() : dr["F357_referencia"].ToString();
+                    string pedco = validartransaccion > 0 ? dr["PEDIDO_CODIGO"].ToString() : dr["PAGO_CODIGO"].ToString();
+                    string cons = validartransaccion > 0 ? dr["F430_referencia"].ToString() : dr["F357_referencia"].ToString();
 
                     string prefijo = (cons + "-" + pedco).Replace(" ", "");
-                    conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
+                    conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message);
                     rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
                     if (rei > Properties.Settings.Default.Reintentos)
                     {
@@ -176,8 +173,7 @@ namespace OBVOLIA
                 }
 
             }
-            ped = psize.ToString();
-            return ped;
+            return psize.ToString();
         }
 
 
@@ -203,17 +199,14 @@ namespace OBVOLIA
                 }
                 catch (Exception e)
                 {
-                    string pedco = "";
-                    string cons = "";
                     int estado = 2;
                     // Sin respuesta del ERP: RESULTADO_SIESA queda vacío
                     DataSet sinRespuesta = new DataSet { Tables = { new DataTable() } };
-                    string strXML = dr["XML"].ToString();
-                    pedco = dr["PAGO_CODIGO"].ToString();
-                    cons = dr["F357_referencia"].ToString();
+                    string pedco = dr["PAGO_CODIGO"].ToString();
+                    string cons = dr["F357_referencia"].ToString();
 
                     string prefijo = (cons + "-" + pedco).Replace(" ", "");
-                    conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message.ToString());
+                    conexion_sql.LogInsert(prefijo, "DOCUMENT", DateTime.Now, "ERROR", e.Message);
                     rei = conexion_sql.ExtraerReintentos(pedco, validartransaccion);
                     if (rei > Properties.Settings.Default.Reintentos)
                     {
@@ -226,8 +219,7 @@ namespace OBVOLIA
                 }
 
             }
-            ped = psize.ToString();
-            return ped;
+            return psize.ToString();
         }
         public int ValidarTransaccion(int transaccion)
         {
